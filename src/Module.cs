@@ -647,7 +647,7 @@ namespace PRMLibrary
             // 4 cell's indexes for processing
             int Row1;
             int Col1;
-            if (oX >= 0.0)
+            if (oY < 0.0)
             {
                 // At the last row or column the neighbour is taken on the inner side instead, so
                 // indexes always stay inside the grid.
@@ -659,7 +659,7 @@ namespace PRMLibrary
                 // At row or column 0 the neighbour is taken on the inner side instead.
                 Row1 = indexValuePoint.Row > 0 ? indexValuePoint.Row - 1 : indexValuePoint.Row + 1;
             }
-            if (oY < 0.0)
+            if (oX >= 0.0)
             {
                 Col1 = indexValuePoint.Col >= (countInList(functionType, false) - 1) ?
                     indexValuePoint.Col - 1 : indexValuePoint.Col + 1;
@@ -706,8 +706,8 @@ namespace PRMLibrary
             oU = oU * (-1.0);
 
             // INTERPOLLLATIOOONNN
-            double f0 = (1.0 - oT) * f10 + oT * f11;
-            double f1 = (1.0 - oT) * f00 + oT * f01;
+            double f0 = (1.0 - oT) * f01 + oT * f11;
+            double f1 = (1.0 - oT) * f00 + oT * f10;
             double res = (1.0 - oU) * f1 + oU * f0;
 
             return res;

@@ -74,5 +74,17 @@ namespace PRMLibrary.Tests
 
             Assert.Empty(module.brokenPowerLinesAfterCheck());
         }
+
+        // velocityX = 2 * (X - 100) is linear, so at (113, 200) it must read 26, at or above 20,
+        // which holds the line; read from the wrong cells it comes out 0 and the line breaks.
+        [Fact]
+        public void ForecastIsInterpolatedFromTheCellsAroundThePoint()
+        {
+            var line = Line(110, 113, 205, 113, 195);
+            var module = WindModule(c => new PrognosticCell(c, 2 * (c.X - 100), 0), 10, 10, 10, line);
+
+            Assert.Empty(module.brokenPowerLinesAfterCheck());
+            Assert.False(line.isbroken);
+        }
     }
 }
