@@ -439,7 +439,7 @@ namespace PRMLibrary
                 // "climate things"
                 if (windV >= 20)
                 {
-                    isBroken = false;
+                    isBroken = true;
                 }
                 else
                 {

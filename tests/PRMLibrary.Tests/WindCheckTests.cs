@@ -60,6 +60,15 @@ namespace PRMLibrary.Tests
             Assert.False(along.isbroken);
         }
 
+        [Fact]
+        public void WindOfTwentyOrMoreBreaksALine()
+        {
+            var line = Line(110, 115, 185, 115, 175);
+            var module = WindModule(c => new PrognosticCell(c, 25, 0), 10, 10, 10, line);
+
+            Assert.Equal(new[] { line }, module.brokenPowerLinesAfterCheck());
+        }
+
         // The norm that power picks is 16, strong enough to hold the line against a forecast of
         // 15; the other two are 10, which would let it break.
         [Theory]
@@ -75,13 +84,13 @@ namespace PRMLibrary.Tests
             Assert.Empty(module.brokenPowerLinesAfterCheck());
         }
 
-        // velocityX = 2 * (X - 100) is linear, so at (113, 200) it must read 26, at or above 20,
-        // which holds the line; read from the wrong cells it comes out 0 and the line breaks.
+        // velocityX = 10 - (X - 113) / 2 is linear, so along X = 113 it must read 10, which a norm
+        // of 16 holds; read from the cells at X = 100 it comes out 16.5 and the line breaks.
         [Fact]
         public void ForecastIsInterpolatedFromTheCellsAroundThePoint()
         {
             var line = Line(110, 113, 205, 113, 195);
-            var module = WindModule(c => new PrognosticCell(c, 2 * (c.X - 100), 0), 10, 10, 10, line);
+            var module = WindModule(c => new PrognosticCell(c, 10 - (c.X - 113) / 2, 0), 16, 16, 16, line);
 
             Assert.Empty(module.brokenPowerLinesAfterCheck());
             Assert.False(line.isbroken);
