@@ -297,12 +297,6 @@ namespace PRMLibrary
                 // broken here.
                 for (int i = 1; i < coords.Count; i++)
                 {
-                    double x11 = coords[i - 1].X;
-                    double y11 = coords[i - 1].Y;
-
-                    double x12 = coords[i].X;
-                    double y12 = coords[i].Y;
-
                     bool isBroken = linearLineIsBroken(coords[i - 1], coords[i], line.height, line.power);
 
                     brokenList.Add(isBroken);
@@ -701,7 +695,6 @@ namespace PRMLibrary
             double oU = (coords.Y - cellCoordAtIndex.Y) / dPyy;
 
             // Y - vertical, X - horizontal, bottom edge = 0 - edge of cell
-            oT = oT * 1.0;
             // Y is negated so the fraction grows in the direction of increasing row index.
             oU = oU * (-1.0);
 
