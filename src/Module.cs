@@ -292,17 +292,17 @@ namespace PRMLibrary
             foreach (var line in powerLines)
             {
                 var coords = line.coords;
-                var brokenList = new List<bool>();
+                var segmentResults = new List<bool>();
                 // A line with fewer than two coordinates has no segments and is never marked
                 // broken here.
                 for (int i = 1; i < coords.Count; i++)
                 {
                     bool isBroken = linearLineIsBroken(coords[i - 1], coords[i], line.height, line.power);
 
-                    brokenList.Add(isBroken);
+                    segmentResults.Add(isBroken);
                 }
                 // if there is one wrong point - line is broken
-                foreach (var item in brokenList)
+                foreach (var item in segmentResults)
                 {
                     if (item)
                     {
